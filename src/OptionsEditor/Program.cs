@@ -120,11 +120,10 @@ namespace OptionsEditor
       }
       else
       {
-        MainI(editFlags, opt_path, config_path, defaults_path, ref error_message);
+        retcode = MainI(editFlags, opt_path, config_path, defaults_path, ref error_message);
       }
 
-      // The API is terminated on both the error and the success path; the result of MainI is not
-      // propagated, so a failure there still returns 0.
+      // The API is terminated on both the error and the success path.
       ApplicationImpl.TerminateApi();
 
       return retcode;

@@ -127,12 +127,11 @@ namespace Navisworks.Options.UI
             (name, methodInfos, instance, defaultFn) =>
             {
                 // Only public static methods are searched, so the instance argument to Invoke is
-                // not used; an absent name falls back to allow_downloads_wait_fn whatever
-                // defaultFn was passed.
+                // not used.
                 return methodInfos.Where(m => m.Name == name)
                     .Select<MethodInfo, Func<bool>>(mi => ()
                         => (bool)mi.Invoke(instance, null))
-                        .FirstOrDefault() ?? allow_downloads_wait_fn;
+                        .FirstOrDefault() ?? defaultFn;
             };
             // Any failure to load or bind the optional assembly leaves all four functions
             // returning true.
