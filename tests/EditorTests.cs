@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using System.Xml.Linq;
 using Autodesk.Navisworks.Gui;
 using Autodesk.Navisworks.Gui.Common.OptionsEditor;
 using Xunit;
@@ -33,12 +32,6 @@ namespace OptionsEditor.Tests
       return "<options>" + string.Concat(options.Select(o => "<option name=\"" + o.Replace("=", "\">") + "</option>")) + "</options>";
     }
 
-    /// The options in an options file, as name=value.
-    private static string[] Saved(string file)
-    {
-      return XDocument.Load(file).Root.Elements("option").Select(o => (string)o.Attribute("name") + "=" + o.Value).OrderBy(o => o).ToArray();
-    }
-
     /// The dialog's rows: each option's control by the option's full name.
     private static Dictionary<string, Control> Rows(Form dialog)
     {
@@ -63,7 +56,7 @@ namespace OptionsEditor.Tests
     public void OkSavesTheGlobalOptionsForTheNextStartAndCancelSavesNothing()
     {
       Assert.Equal(0, Edit("file_readers.dwg.tolerance", "0.5", true).Item1);
-      Assert.Contains("file_readers.dwg.tolerance=0.5", Saved(InSession("global_options.xml")));
+      Assert.Contains("file_readers.dwg.tolerance=0.5", Ui.Saved(InSession("global_options.xml")));
 
       string shown = null;
       Ui.Program(dialog =>
@@ -73,7 +66,7 @@ namespace OptionsEditor.Tests
         Press(dialog, false);
       }, "-s", m_session);
       Assert.Equal("0.5", shown);
-      Assert.Contains("file_readers.dwg.tolerance=0.5", Saved(InSession("global_options.xml")));
+      Assert.Contains("file_readers.dwg.tolerance=0.5", Ui.Saved(InSession("global_options.xml")));
     }
 
     [Fact]
@@ -128,13 +121,13 @@ namespace OptionsEditor.Tests
       string global = File.ReadAllText(InSession("global_options.xml"));
 
       Assert.Equal(0, Edit("file_readers.dgn.scale", "5", true, "-x", "-p", "dgn", "-f", config).Item1);
-      Assert.Equal(new[] { "file_readers.dgn.scale=5" }, Saved(config));
+      Assert.Equal(new[] { "file_readers.dgn.scale=5" }, Ui.Saved(config));
       Assert.False(File.Exists(config + "__"));
       Assert.Equal(global, File.ReadAllText(InSession("global_options.xml")));
 
       // A control character can't be written to XML.
       string errors = Edit("file_readers.dgn.scale", "\u0001", true, "-x", "-p", "dgn", "-f", config).Item2;
-      Assert.Equal(new[] { "file_readers.dgn.scale=5" }, Saved(config));
+      Assert.Equal(new[] { "file_readers.dgn.scale=5" }, Ui.Saved(config));
       Assert.False(File.Exists(config + "__"));
       Assert.Contains("Could not save the options", errors);
     }
@@ -203,7 +196,7 @@ namespace OptionsEditor.Tests
         Press(dialog, true);
       }, "-s", m_session);
       Assert.Equal(new[] { "a.path=StubControl read-only", "a.find=StubControl read-only", "a.text=TextBox" }, kinds);
-      Assert.Equal(new[] { "a.find=all", "a.path=x/y", "a.text=t" }, Saved(InSession("global_options.xml")));
+      Assert.Equal(new[] { "a.find=all", "a.path=x/y", "a.text=t" }, Ui.Saved(InSession("global_options.xml")));
     }
 
     [Fact]

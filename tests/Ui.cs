@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -61,6 +62,12 @@ namespace OptionsEditor.Tests
     public static Tuple<int, string> Program(Action<Form> answer, params string[] args)
     {
       return Run(() => Main(args), answer);
+    }
+
+    /// The options in an options file, as name=value.
+    public static string[] Saved(string file)
+    {
+      return XDocument.Load(file).Root.Elements("option").Select(o => (string)o.Attribute("name") + "=" + o.Value).OrderBy(o => o).ToArray();
     }
 
     /// A session folder, copied from the one that ships beside the program, in a new temporary
