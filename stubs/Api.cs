@@ -362,7 +362,7 @@ namespace Autodesk.Navisworks.Internal.ApiImplementation
         public static void InitialiseApi(ApplicationConfig config)
         {
             string language = config.primary_lang;
-            if (string.IsNullOrEmpty(language) || !Directory.Exists(Path.Combine(LcUSession.Folder, language)))
+            if (string.IsNullOrEmpty(language) || !File.Exists(Path.Combine(LcUSession.Folder, language, "lcodapi.name")))
             {
                 language = "en-US";
             }

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Autodesk.Navisworks.Api;
 using Autodesk.Navisworks.Api.Interop;
 using Autodesk.Navisworks.Gui;
@@ -10,15 +8,8 @@ using Xunit;
 namespace OptionsEditor.Tests
 {
   /// The WPF version's command line and loading, which touch no WPF type.
-  public class AppParamsTests : IDisposable
+  public class AppParamsTests : SessionTests
   {
-    private readonly string m_session = Ui.NewSession();
-
-    public void Dispose()
-    {
-      Directory.Delete(Path.GetDirectoryName(m_session), true);
-    }
-
     [Fact]
     public void ReadsTheCommandLineAndStopsOnAnUnknownArgument()
     {
@@ -46,17 +37,15 @@ namespace OptionsEditor.Tests
     [Fact]
     public void LoadsAConfigOverItsDefaultsIntoTheSetAtFileReadersPath()
     {
-      string config = Path.Combine(m_session, "config.xml");
-      string defaults = Path.Combine(m_session, "defaults.xml");
-      File.WriteAllText(config, "<options><option name=\"file_readers.dgn.scale\">3</option><option name=\"file_readers.dgn.extra\">x</option></options>");
-      File.WriteAllText(defaults, "<options><option name=\"scale\">1</option><option name=\"units\">m</option></options>");
+      string config = InSession("config.xml", Options("file_readers.dgn.scale=3", "file_readers.dgn.extra=x"));
+      string defaults = InSession("defaults.xml", Options("scale=1", "units=m"));
       AppParams read = new AppParams(new[] { "-s", m_session, "-p", "dgn", "-f", config, "-d", defaults });
       ApplicationImpl.InitialiseApi(new ApplicationConfig());
       try
       {
         Assert.True(read.ParsePathFileParams());
         Assert.Equal("file_readers.dgn", read.opt_path);
-        string saved = Path.Combine(m_session, "saved.xml");
+        string saved = InSession("saved.xml");
         using (LcUOptionLock optionLock = new LcUOptionLock())
         {
           LcOpRegistry.SaveXMLOptions(LcUOption.GetSet(read.opt_path, optionLock), saved);

@@ -10,28 +10,8 @@ using Xunit;
 namespace OptionsEditor.Tests
 {
   /// The options editor's jobs, each through its entry point with a session folder of its own.
-  public class EditorTests : IDisposable
+  public class EditorTests : SessionTests
   {
-    private readonly string m_session = Ui.NewSession();
-
-    public void Dispose()
-    {
-      Directory.Delete(Path.GetDirectoryName(m_session), true);
-    }
-
-    private string InSession(string name, string text = null)
-    {
-      string path = Path.Combine(m_session, name);
-      if (text != null)
-        File.WriteAllText(path, text);
-      return path;
-    }
-
-    private static string Options(params string[] options)
-    {
-      return "<options>" + string.Concat(options.Select(o => "<option name=\"" + o.Replace("=", "\">") + "</option>")) + "</options>";
-    }
-
     /// The dialog's rows: each option's control by the option's full name.
     private static Dictionary<string, Control> Rows(Form dialog)
     {

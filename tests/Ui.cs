@@ -85,4 +85,30 @@ namespace OptionsEditor.Tests
       return session;
     }
   }
+
+  /// A test with a session folder of its own, deleted after it.
+  public abstract class SessionTests : IDisposable
+  {
+    protected readonly string m_session = Ui.NewSession();
+
+    public void Dispose()
+    {
+      Directory.Delete(Path.GetDirectoryName(m_session), true);
+    }
+
+    /// An options file's text with the options name=value.
+    protected static string Options(params string[] options)
+    {
+      return "<options>" + string.Concat(options.Select(o => "<option name=\"" + o.Replace("=", "\">") + "</option>")) + "</options>";
+    }
+
+    /// The path of a file in the session, written with text where that is given.
+    protected string InSession(string name, string text = null)
+    {
+      string path = Path.Combine(m_session, name);
+      if (text != null)
+        File.WriteAllText(path, text);
+      return path;
+    }
+  }
 }
