@@ -138,6 +138,12 @@ namespace Autodesk.Navisworks.Gui.Common.OptionsEditor
 
         public static OptionsEditorDlg CreateDlg(string path, object owner, EditFlags flags, object site, object context)
         {
+            return new OptionsEditorDlg(EditedSet(path), flags);
+        }
+
+        /// The set at path, for either editor to edit.
+        internal static LcUOptionSet EditedSet(string path)
+        {
             using (LcUOptionLock optionLock = new LcUOptionLock())
             {
                 LcUOptionSet set = LcUOption.GetSet(path, optionLock);
@@ -145,7 +151,7 @@ namespace Autodesk.Navisworks.Gui.Common.OptionsEditor
                 {
                     throw new ApplicationException("There are no options at \"" + path + "\"");
                 }
-                return new OptionsEditorDlg(set, flags);
+                return set;
             }
         }
 
@@ -197,6 +203,7 @@ namespace Autodesk.Navisworks.Gui.Common.View
 {
     using System.Windows;
     using System.Windows.Controls;
+    using Autodesk.Navisworks.Gui.Common.OptionsEditor;
 
     public static class DisplaySettings
     {
@@ -243,15 +250,7 @@ namespace Autodesk.Navisworks.Gui.Common.View
 
         public static OptionsEditor Create(string path, EditFlags flags)
         {
-            using (LcUOptionLock optionLock = new LcUOptionLock())
-            {
-                LcUOptionSet set = LcUOption.GetSet(path, optionLock);
-                if (set == null)
-                {
-                    throw new ApplicationException("There are no options at \"" + path + "\"");
-                }
-                return new OptionsEditor(set);
-            }
+            return new OptionsEditor(OptionsEditorDlg.EditedSet(path));
         }
     }
 }
