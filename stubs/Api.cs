@@ -112,14 +112,17 @@ namespace Autodesk.Navisworks.Api.Interop
             {
                 return;
             }
-            foreach (string line in File.ReadAllLines(path))
+            foreach (KeyValuePair<string, string> pair in Pairs(File.ReadAllLines(path)))
             {
-                int split = line.IndexOf('=');
-                if (split >= 0)
-                {
-                    Strings[line.Substring(0, split)] = line.Substring(split + 1);
-                }
+                Strings[pair.Key] = pair.Value;
             }
+        }
+
+        /// The "key=value" lines, split at the first "="; other lines are passed over.
+        internal static IEnumerable<KeyValuePair<string, string>> Pairs(IEnumerable<string> lines)
+        {
+            return lines.Where(line => line.Contains("=")).Select(line => new KeyValuePair<string, string>(
+                line.Substring(0, line.IndexOf('=')), line.Substring(line.IndexOf('=') + 1)));
         }
 
         /// The language subfolder of the session that the file was read from.
@@ -154,6 +157,11 @@ namespace Autodesk.Navisworks.Api.Interop
     {
         public string Value;
         public string Class;
+
+        public OptionEntry Copy()
+        {
+            return new OptionEntry { Value = Value, Class = Class };
+        }
     }
 
     /// The options of a store whose full names start with the set's path and a dot (all of them
@@ -212,8 +220,7 @@ namespace Autodesk.Navisworks.Api.Interop
         {
             foreach (string name in other.Names)
             {
-                OptionEntry entry = other.Store[name];
-                Store[name] = new OptionEntry { Value = entry.Value, Class = entry.Class };
+                Store[name] = other.Store[name].Copy();
             }
         }
     }
@@ -238,7 +245,7 @@ namespace Autodesk.Navisworks.Api.Interop
         {
             Dictionary<string, OptionEntry> defined = set.Names.ToDictionary(
                 name => LcUOptionSet.Join(path, set.Relative(name)),
-                name => new OptionEntry { Value = set.Store[name].Value, Class = set.Store[name].Class });
+                name => set.Store[name].Copy());
             foreach (string name in new LcUOptionSet(Heap, path).Names)
             {
                 Heap.Remove(name);
@@ -320,20 +327,15 @@ namespace Autodesk.Navisworks.Api.Interop
             {
                 return null;
             }
-            foreach (string line in lines)
+            foreach (KeyValuePair<string, string> pair in LcUResource.Pairs(lines))
             {
-                int split = line.IndexOf('=');
-                if (split < 0)
-                {
-                    continue;
-                }
-                string name = LcUOptionSet.Join(path, line.Substring(0, split));
+                string name = LcUOptionSet.Join(path, pair.Key);
                 OptionEntry entry;
                 if (!LcUOption.Heap.TryGetValue(name, out entry))
                 {
                     LcUOption.Heap[name] = entry = new OptionEntry();
                 }
-                entry.Value = line.Substring(split + 1);
+                entry.Value = pair.Value;
             }
             return new LcOpPlugin();
         }
