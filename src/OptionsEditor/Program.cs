@@ -240,7 +240,7 @@ namespace OptionsEditor
 			        else
 			        {
 				        File.Move(tempsave, config_path);
-				        string failed_save_msg = String.Format(Application.Resources.GetStringSafe("RoamerGUI_OptionsSaveFailed{0}"), tempsave);
+				        string failed_save_msg = String.Format(Application.Resources.GetStringSafe("RoamerGUI_OptionsSaveFailed{0}"), config_path);
 				        LcUError.PostWideString(LcUSysErrorSeverity.eErrorSeverityHalt, failed_save_msg);
 			        }
 		        }

@@ -208,9 +208,7 @@ namespace Navisworks.Options.UI
 
                         // Save failed, rename backup file back to its original name
                         File.Move(backup, m_params.config_path);
-                        // The message names the backup path, although the original has already
-                        // been restored under its own name.
-                        string message = String.Format(Autodesk.Navisworks.Api.Application.Resources.GetStringSafe("RoamerGUI_OptionsSaveFailed{0}"), backup);
+                        string message = String.Format(Autodesk.Navisworks.Api.Application.Resources.GetStringSafe("RoamerGUI_OptionsSaveFailed{0}"), m_params.config_path);
                         LcUError.PostWideString(LcUSysErrorSeverity.error, message);
                         return;
                     }
