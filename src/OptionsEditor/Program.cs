@@ -209,10 +209,10 @@ namespace OptionsEditor
       NWHelp.DefaultHelpFile = "options.chm";
 
       //set an alternate layout file so as not to interfere with other dialogs
-      string configFolder1 = System.Windows.Forms.Application.UserAppDataPath;
+      string configFolder = System.Windows.Forms.Application.UserAppDataPath;
       // The layout file sits in the user's application data folder, so this editor's docking
       // layout is kept apart from other dialogs.
-      LogDialog.DialogLayoutFile = configFolder1 + "\\OptionsEditorDlg" + Workspace.FileExtension;
+      LogDialog.DialogLayoutFile = configFolder + "\\OptionsEditorDlg" + Workspace.FileExtension;
 
       //launch the option editors dialog
       if (optDlg.ShowModal() == NWDialogResult.OK)
@@ -221,7 +221,7 @@ namespace OptionsEditor
         {
 	        // Writing to a file needs all three of -x, -p and -f; if any is missing, the OK result
 	        // saves the global options instead.
-	        if(((int)flags & (int)EditFlags.eSave)!=0 && !string.IsNullOrEmpty(opt_path) && !string.IsNullOrEmpty(config_path))
+	        if((flags & EditFlags.eSave)!=0 && !string.IsNullOrEmpty(opt_path) && !string.IsNullOrEmpty(config_path))
 		        {
 			        // make the desired options root the root of the heap
 			        LcUOptionSet desired_root = LcUOption.GetSet(opt_path, optionlock);
