@@ -123,7 +123,7 @@ namespace Navisworks.Options.UI
             };
 
             // create function pointers for darksky over reflection
-            Func<string, MethodInfo[], object, Func<bool>, Func<bool>> BearDef =
+            Func<string, MethodInfo[], object, Func<bool>, Func<bool>> BindOrDefault =
             (name, methodInfos, instance, defaultFn) =>
             {
                 // Only public static methods are searched, so the instance argument to Invoke is
@@ -145,10 +145,10 @@ namespace Navisworks.Options.UI
 
                     var methodInfos = darkSkyType.GetMethods(BindingFlags.Public | BindingFlags.Static);
 
-                    allow_downloads_wait_fn = BearDef("AllowDownloads_Wait", methodInfos, darkSkyInstance, allow_downloads_wait_fn);
-                    allow_uploads_wait_fn = BearDef("AllowUploads_Wait", methodInfos, darkSkyInstance, allow_downloads_wait_fn);
-                    allow_downloads_nowait_fn = BearDef("AllowDownloads_NoWait", methodInfos, darkSkyInstance, allow_downloads_wait_fn);
-                    allow_uploads_nowait_fn = BearDef("AllowUploads_NoWait", methodInfos, darkSkyInstance, allow_downloads_wait_fn);
+                    allow_downloads_wait_fn = BindOrDefault("AllowDownloads_Wait", methodInfos, darkSkyInstance, allow_downloads_wait_fn);
+                    allow_uploads_wait_fn = BindOrDefault("AllowUploads_Wait", methodInfos, darkSkyInstance, allow_downloads_wait_fn);
+                    allow_downloads_nowait_fn = BindOrDefault("AllowDownloads_NoWait", methodInfos, darkSkyInstance, allow_downloads_wait_fn);
+                    allow_uploads_nowait_fn = BindOrDefault("AllowUploads_NoWait", methodInfos, darkSkyInstance, allow_downloads_wait_fn);
                 }
             }
             catch

@@ -170,10 +170,9 @@ namespace Navisworks.Options.UI
         {
             EditFlags flags = 0;
             string lastArg = "";
-            int length = args.Length;
 
             // Flags are ORed across all arguments, so "-t -l" yields both Restricted and ReadOnly.
-            for (int i = 0; i != length; i++)
+            for (int i = 0; i != args.Length; i++)
             {
                 string arg = args[i];
                 flags |= ProcessCommandLineR(arg, lastArg);
